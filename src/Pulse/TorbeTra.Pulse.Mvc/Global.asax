@@ -1,0 +1,1 @@
+<%@ Application Inherits="TorbeTra.Pulse.Mvc.Services.MvcApplication" Language="C#" %>
