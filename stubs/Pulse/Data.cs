@@ -10,7 +10,6 @@ namespace Pulse
 {
     public enum AccessLevel
     {
-        View,
         Contribute
     }
 

@@ -14,8 +14,7 @@ namespace Pulse.Services
 {
     public enum AuthenticationRequirement
     {
-        Anonymous,
-        Authenticated
+        Anonymous
     }
 
     [AttributeUsage(AttributeTargets.Method)]
