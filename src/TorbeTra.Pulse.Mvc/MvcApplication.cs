@@ -40,7 +40,7 @@ namespace TorbeTra.Pulse.Mvc
                 return;
             }
 
-            var appPath = this.Request.ApplicationPath;
+            var appPath = this.Request.ApplicationPath.TrimEnd('/');
             string path = this.Request.RawUrl;
             string searchFor = appPath + "/Service.FeedbackExplorer";
             if (path.StartsWith(searchFor, StringComparison.OrdinalIgnoreCase))

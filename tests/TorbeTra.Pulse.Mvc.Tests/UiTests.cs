@@ -26,12 +26,14 @@ namespace TorbeTra.Pulse.Mvc.Tests
             Assert.Contains("An error has occurred.", body);
         }
 
-        [Fact]
-        public void FeedbackExplorerRedirectsToTheFeedbackApplication()
+        [Theory]
+        [InlineData("Service.FeedbackExplorer/Service.asmx?wsdl", "/Pulse/Feedback/Service.FeedbackExplorer/Service.asmx?wsdl")]
+        [InlineData("/Service.FeedbackExplorer/Service.asmx?wsdl", "/Feedback/Service.FeedbackExplorer/Service.asmx?wsdl")]
+        public void FeedbackExplorerRedirectsToTheFeedbackApplication(string path, string location)
         {
-            var response = _site.Send("GET", "Service.FeedbackExplorer/Service.asmx?wsdl");
+            var response = _site.Send("GET", path);
             Assert.Equal(302, (int)response.StatusCode);
-            Assert.Equal("/Pulse/Feedback/Service.FeedbackExplorer/Service.asmx?wsdl", response.Headers.Location.OriginalString);
+            Assert.Equal(location, response.Headers.Location.OriginalString);
         }
     }
 }
