@@ -31,12 +31,11 @@ FROM (
 
                         if (reader.Read())
                         {
-                            var count = new UserCount()
+                            return new UserCount()
                             {
                                 ExternalUserCount = Convert.ToInt32(reader["ExternalUserCount"]),
                                 InternalUserCount = Convert.ToInt32(reader["InternalUserCount"])
                             };
-                            return count;
                         }
                     }
                 }
@@ -101,12 +100,11 @@ FROM (
                     {
                         if (reader.Read())
                         {
-                            var count = new UserCount()
+                            return new UserCount()
                             {
                                 ExternalUserCount = Convert.ToInt32(reader["ExternalUserCount"]),
                                 InternalUserCount = Convert.ToInt32(reader["InternalUserCount"])
                             };
-                            return count;
                         }
                     }
                 }
@@ -135,8 +133,7 @@ GROUP BY i.AccountId";
                     {
                         if (reader.Read())
                         {
-                            var result = Convert.ToBoolean(reader["CanViewPublicContent"]);
-                            return result;
+                            return Convert.ToBoolean(reader["CanViewPublicContent"]);
                         }
                     }
                 }
