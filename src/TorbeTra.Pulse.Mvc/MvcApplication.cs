@@ -72,7 +72,7 @@ namespace TorbeTra.Pulse.Mvc
         {
             foreach (var route in routes)
             {
-                if (IsRoute(requestPath, route) == true)
+                if (IsRoute(requestPath, route))
                 {
                     return true;
                 }
